@@ -16,6 +16,6 @@ namespace IxriNo.Prototype.Intro
 {
     public enum EntryStage
     {
-        Menu, Blackout, Introduction, Finishing, Shift, ReturningControl, CompanionDialogue
+        MainMenu, Blackout, Introduction, Finishing, Shift, ReturningControl, CompanionDialogue
     }
 }

@@ -57,7 +57,7 @@ namespace IxriNo.Prototype.Crafting
                 }
                 if (remaining)
                 {
-                    // Offset from Chip by row index: row 0 gives Chip + 1, row 5 gives Chip + 6.
+                    // Offset from Chip by row index: row 0 gives Chip, row 5 gives Chip + 5.
                     result = WorkshopItem.Chip + i;
                     return true;
                 }

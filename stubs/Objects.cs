@@ -383,7 +383,7 @@ namespace UnityEngine
         {
             for (var t = type; t is not null && t.Assembly != typeof(Serializer).Assembly; t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsNotSerialized) yield return f;
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute))) yield return f;
         }
 
         /// <summary>A null array becomes empty, a null string "", a null [Serializable] class a new one.</summary>
@@ -396,7 +396,7 @@ namespace UnityEngine
                 if (type.IsArray) f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
                 else if (type == typeof(string)) f.SetValue(target, "");
                 else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(type));
-                else if (depth < 4 && type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Object).IsAssignableFrom(type))
+                else if (depth < 4 && type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute)) && !typeof(Object).IsAssignableFrom(type))
                 {
                     var value = Activator.CreateInstance(type, true);
                     ApplyDefaults(value, depth + 1);

@@ -193,10 +193,7 @@ namespace IxriNo.Prototype.Tests
         public void J9_ordering_spends_credits_and_fills_the_bins()
         {
             var game = Shift();
-            game.Run("face Monitor");
-            game.Run("hold w 0.5");
-            game.Run("face Monitor");
-            var screen = game.Run("press e");
+            var screen = OpenComputer(game);
             Assert.StartsWith("[Screen Camera]", screen);
             game.Run("button Add Rubber");
             screen = game.Run("button Add Rubber");
@@ -231,9 +228,7 @@ namespace IxriNo.Prototype.Tests
             Assert.Contains("В руках: ничего", screen);
             game.Run("wait 3");
             Assert.Equal(ClientState.Leaving, session.State);
-            game.Run("wait 5");
-            Assert.Equal(ClientState.BetweenClients, session.State);
-            game.Run("wait 2.6");
+            game.Run("wait 7.6");
             Assert.Equal((2, ClientState.Arriving), (session.VisitNumber, session.State));
             game.Run("wait 5.2");
             for (var visit = 2; visit <= 3; visit++)

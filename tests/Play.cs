@@ -52,6 +52,14 @@ namespace IxriNo.Prototype.Tests
             game.Run("press e");
         }
 
+        public static string OpenComputer(Driver game)
+        {
+            game.Run("face Monitor");
+            game.Run("hold w 0.5");
+            game.Run("face Monitor");
+            return game.Run("press e");
+        }
+
         /// <summary>Puts a crafted part in the player's hand, as the bench's tray hands it over.</summary>
         public static void Hand(Driver game, WorkshopItem kind)
         {

@@ -45,10 +45,7 @@ namespace IxriNo.Prototype.Tests
         public void The_terminal_caps_a_slot_at_99_and_refuses_an_order_past_the_balance()
         {
             var game = Shift();
-            game.Run("face Monitor");
-            game.Run("hold w 0.5");
-            game.Run("face Monitor");
-            game.Run("press e");
+            OpenComputer(game);
             var computer = game.Scene.Computer;
             for (var i = 0; i < 99; i++) Assert.True(computer.Add((int)WorkshopItem.Rubber));
             Assert.False(computer.Add((int)WorkshopItem.Rubber));

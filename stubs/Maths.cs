@@ -63,7 +63,6 @@ namespace UnityEngine
         static Quaternion From(N.Quaternion q) => new Quaternion(q.X, q.Y, q.Z, q.W);
         public static Quaternion AngleAxis(float degrees, Vector3 axis) => From(N.Quaternion.CreateFromAxisAngle(axis.normalized.N, degrees * Mathf.Deg2Rad));
         public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-        public static Quaternion Euler(Vector3 angles) => Euler(angles.x, angles.y, angles.z);
         public static Quaternion Inverse(Quaternion q) => From(N.Quaternion.Inverse(q.Q));
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => From(N.Quaternion.Slerp(a.Q, b.Q, Mathf.Clamp01(t)));
         public static float Angle(Quaternion a, Quaternion b)

@@ -76,7 +76,6 @@ namespace UnityEngine
         public Transform transform { get; }
         public int layer { get; set; }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -88,7 +87,6 @@ namespace UnityEngine
                 if (type != typeof(RectTransform) && type != typeof(Transform)) AddComponent(type);
         }
 
-        public GameObject gameObject => this;
         public bool activeSelf => activeField;
         public bool activeInHierarchy => !destroyed && activeField && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
 
@@ -267,7 +265,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public void StopAllCoroutines() => routines.Clear();
     }
 
     public class Transform : Component
@@ -279,8 +276,6 @@ namespace UnityEngine
         public Vector3 localScale { get; set; } = Vector3.one;
 
         public Transform parent => parentField;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public Vector3 position
         {
@@ -297,7 +292,6 @@ namespace UnityEngine
         public Vector3 lossyScale => parentField is null ? localScale : Vector3.Scale(parentField.lossyScale, localScale);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {

@@ -230,7 +230,6 @@ namespace UnityEngine
         public void SetColor(string property, Color value) => values[property] = value;
         public void SetTexture(string property, Texture value) => values[property] = value;
         public void SetFloat(string property, float value) => values[property] = value;
-        public Color GetColor(string property) => values.TryGetValue(property, out var v) && v is Color c ? c : default;
         internal void CopyFrom(MaterialPropertyBlock other)
         {
             values.Clear();

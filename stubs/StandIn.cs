@@ -179,7 +179,7 @@ namespace UnityEngine
         static void Send(MonoBehaviour b, MethodInfo method, params object[] args)
         {
             if (method is null || b.destroyed) return;
-            try { method.Invoke(b, method.GetParameters().Length == 0 ? null : args); }
+            try { method.Invoke(b, args.Length == 0 ? null : args); }
             catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
         }
     }

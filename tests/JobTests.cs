@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using IxriNo.Prototype.Clients;
 using IxriNo.Prototype.Crafting;
@@ -248,6 +249,7 @@ namespace IxriNo.Prototype.Tests
         public void J11_the_cat_shows_this_clients_hint()
         {
             var game = AtWindow();
+            var session = game.Scene.Session;
             var screen = game.Run("face Cat");
             Assert.Contains("\n  E\n", screen);
             Assert.True(Outlined("Cat"));
@@ -257,10 +259,19 @@ namespace IxriNo.Prototype.Tests
             Assert.Contains(EntryFlow.HintOffer, screen);
             game.Run("click Hint Button");
             screen = game.Run("wait 3");
-            Assert.Contains(game.Scene.Session.Definition.Hint(ClientProblem.Jammed), screen);
+            Assert.Contains(session.Definition.Hint(ClientProblem.Jammed), screen);
             screen = game.Run("press space");
             Assert.StartsWith("[View Camera]", screen);
             Assert.Equal(EntryStage.Shift, game.Scene.Entry.Stage);
+            // The first client helped, the second, whichever the shift deals, gets the hint for its own problem.
+            HearComplaint(game);
+            Hand(game, session.Definition.RequiredButton(session.Problem));
+            game.Run("press e");
+            game.Run("wait 16");
+            Assert.Equal((2, ClientState.Waiting), (session.VisitNumber, session.State));
+            foreach (var command in new[] { "face Cat", "press e", "wait 4", "click Hint Button" }) game.Run(command);
+            screen = game.Run("wait 3");
+            Assert.Contains(WorkbenchRecipes.Names[(int)session.Definition.RequiredButton(session.Problem)], screen, StringComparison.OrdinalIgnoreCase);
         }
 
         [Fact]

@@ -3,9 +3,10 @@ using UnityEngine;
 namespace IxriNo.Prototype
 {
     /// <summary>
-    /// Runs late so the shake is applied after other scripts have placed the camera this frame.
+    /// Runs early so the restore in Update comes before other scripts move the camera; the shake
+    /// itself waits for LateUpdate, after every script's Update has placed the camera this frame.
     /// </summary>
-    [DefaultExecutionOrder(80), RequireComponent(typeof(Camera))]
+    [DefaultExecutionOrder(-100), RequireComponent(typeof(Camera))]
     public sealed class CameraImpact : MonoBehaviour
     {
         private Camera view;

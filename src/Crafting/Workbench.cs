@@ -216,7 +216,7 @@ namespace IxriNo.Prototype.Crafting
             uiHits.Clear(); EventSystem.current.RaycastAll(pointer, uiHits);
             // Only hits from a GraphicRaycaster count as UI, so physics raycasters on the event
             // system don't block the table.
-            foreach (RaycastResult r in uiHits) if (r.module is UnityEngine.UI.GraphicRaycaster) return true;
+            foreach (RaycastResult r in uiHits) if (r.module is GraphicRaycaster) return true;
             return false;
         }
 

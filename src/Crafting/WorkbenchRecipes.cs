@@ -38,7 +38,7 @@ namespace IxriNo.Prototype.Crafting
                 {
                     continue;
                 }
-                var remaining = true;
+                var matches = true;
                 foreach (var item in needed)
                 {
                     var count = 0;
@@ -51,11 +51,11 @@ namespace IxriNo.Prototype.Crafting
                     }
                     if (count != 1)
                     {
-                        remaining = false;
+                        matches = false;
                         break;
                     }
                 }
-                if (remaining)
+                if (matches)
                 {
                     // Offset from Chip by row index: row 0 gives Chip, row 5 gives Chip + 5.
                     result = WorkshopItem.Chip + i;

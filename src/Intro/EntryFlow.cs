@@ -191,9 +191,9 @@ namespace IxriNo.Prototype.Intro
         {
             if (Mouse.current == null) return null;
             var ray = camera.ScreenPointToRay(Mouse.current.position.ReadValue());
-            // Layer 2 is Unity's built-in Ignore Raycast layer and is masked out; the range is 8
-            // units and trigger colliders are ignored.
-            var count = Physics.RaycastNonAlloc(ray, hits, 8f, ~(1 << 2), QueryTriggerInteraction.Ignore);
+            // The default layers leave out Unity's built-in Ignore Raycast layer (2); the range is
+            // 8 units and trigger colliders are ignored.
+            var count = Physics.RaycastNonAlloc(ray, hits, 8f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore);
             var nearest = float.PositiveInfinity;
             Collider result = null;
             for (var i = 0; i < count; i++)

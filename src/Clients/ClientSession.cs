@@ -242,8 +242,6 @@ namespace IxriNo.Prototype.Clients
 
         public bool NeedsAdvance => IsDialogueOpen && hud.IsRevealing;
 
-        // --- HUD read-only surface ----------------------------------------
-
         public string ModelName => Definition.ModelName;
 
         /// <summary>What the screen shows as the phrase being assembled: the key
@@ -256,8 +254,6 @@ namespace IxriNo.Prototype.Clients
                 return string.IsNullOrEmpty(lastQuestion) ? string.Empty : lastQuestion;
             }
         }
-
-        // --- Input surface ------------------------------------------------
 
         /// <summary>Forwards one key press while the dialogue is open. The question
         /// key sends the composed phrase and starts the client's answer.</summary>
@@ -281,8 +277,6 @@ namespace IxriNo.Prototype.Clients
             hud.Refresh(this);
             return true;
         }
-
-        // --- Shift surface ------------------------------------------------
 
         /// <summary>Hand a crafted button to the player.</summary>
         public bool Carry(RepairItem item)

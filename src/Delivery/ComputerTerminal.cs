@@ -177,11 +177,10 @@ public sealed class ComputerTerminal : MonoBehaviour, IPlayerInteractable
             messageLabel.text = "Недостаточно кредитов";
             return false;
         }
-        var cost = Total;
         // The order is copied before spending so delivery uses the quantities that were paid for,
         // while the cart is zeroed in the same loop.
         var order = (int[])cart.Clone();
-        if (!wallet.TrySpend(cost)) return false;
+        if (!wallet.TrySpend(Total)) return false;
         for (var i = 0; i < 6; i++)
         {
             if (order[i] > 0) workbench.AddStock((WorkshopItem)i, order[i]);

@@ -46,14 +46,14 @@ namespace IxriNo.Prototype.Clients
         private void OnEnable()
         {
             closeButton.onClick.AddListener(session.CloseDialogue);
-            restartButton.onClick.AddListener(session.RestartVisit);
+            restartButton.onClick.AddListener(session.RestartShift);
         }
 
         private void OnDisable()
         {
             SilenceVoice();
             closeButton.onClick.RemoveListener(session.CloseDialogue);
-            restartButton.onClick.RemoveListener(session.RestartVisit);
+            restartButton.onClick.RemoveListener(session.RestartShift);
         }
 
         public void ClearReply()

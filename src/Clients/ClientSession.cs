@@ -117,7 +117,7 @@ namespace IxriNo.Prototype.Clients
             if (crosshair != null) crosshair.SetActive(true);
         }
 
-        public void RestartVisit() => StartShift();
+        public void RestartShift() => StartShift();
 
         /// <summary>Сброс смены со сводным порядком: специальный эпизод первым, затем
         /// остальные в случайном порядке (каждая роль по одному разу).</summary>
